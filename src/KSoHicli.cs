@@ -1,0 +1,594 @@
+using System;
+using System.Runtime.InteropServices;
+using System.ServiceModel;
+using KactusDiscovery;
+
+namespace KSoHicliBD
+{
+    /// <summary>
+    /// COM-visible wrapper that forwards every call to a WCF channel. When the channel fails it
+    /// reconnects using the values stored by Set_Appserver and the payload kept by ProgramLogin.
+    /// Every failure reaches the COM caller as a COMException.
+    /// </summary>
+    [ComVisible(true)]
+    [Guid("079F3903-26D1-451F-A381-E28C2E8CE901")]
+    [ClassInterface(ClassInterfaceType.AutoDual)]
+    [ProgId("KSoHicliBD.KSoHicli")]
+    public class KSoHicli : IKSoHicli, Midas.IAppServer, IDisposable
+    {
+        /// <summary>
+        /// The channel is null until Set_Appserver runs, so a call made before that fails with a
+        /// null reference and reaches the caller as a COMException.
+        /// </summary>
+        ServiceReference.IBridgeService com;
+
+        /// <summary>
+        /// This holds the last payload sent to ProgramLogin, so InicializaServer can log in again
+        /// with the same data after a reconnect.
+        /// </summary>
+        private object g_data_in;
+        private object g_data_out;
+        private string g_Txterror;
+
+        /// <summary>
+        /// These keep the Set_Appserver arguments so InicializaServer can build a fresh channel
+        /// with them.
+        /// </summary>
+        private string g_valueA;
+        private string g_valueB;
+
+        /// <summary>
+        /// This text is appended to the exception type name when a timeout or communication failure
+        /// is reported without a retry.
+        /// </summary>
+        string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+
+        public KSoHicli()
+        {
+        }
+
+        /// <summary>
+        /// Builds a new channel and repeats the last login. A login result of 1 is treated as a
+        /// failure and throws with the server's error text. A communication or timeout failure
+        /// makes ProgramLogin return 0, so that case does not throw here.
+        /// </summary>
+        private void InicializaServer()
+        {
+            Set_Appserver(g_valueA, g_valueB);
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+                throw new COMException(g_Txterror);
+        }
+
+        /// <summary>
+        /// Each call replaces the channel without closing the old one. Only the newest channel is
+        /// disposed later.
+        /// </summary>
+        public void Set_Appserver(String valueA, String valueB)
+        {
+            g_valueA = valueA;
+            g_valueB = valueB;
+
+            com = new ServiceWrapper<ServiceReference.IBridgeService>(valueA, valueB).Channel;
+        }
+
+        /// <summary>
+        /// A CommunicationException or TimeoutException gets one retry after a reconnect. The retry
+        /// sits outside the try, so a second failure propagates as a WCF exception and not as a
+        /// COMException.
+        /// </summary>
+        public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
+        {
+            object Result;
+            try
+            {
+                Result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+
+                // A null result is mapped to DBNull so the COM caller receives a variant it can
+                // read.
+                if (Result == null)
+                    return DBNull.Value;
+
+                return Result;
+            }
+            catch (FaultException e)
+            {
+                throw new System.Runtime.InteropServices.COMException(e.Message);
+            }
+            catch (CommunicationException)
+            {
+                InicializaServer();
+                Result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (Result == null)
+                    return DBNull.Value;
+
+                return Result;
+            }
+            catch (TimeoutException)
+            {
+                InicializaServer();
+                Result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (Result == null)
+                    return DBNull.Value;
+
+                return Result;
+            }
+            catch (Exception e)
+            {
+                throw new COMException(e.GetType().FullName + e.Message);
+            }
+        }
+
+        /// <summary>
+        /// Params comes back to the caller as "" and not as the server's updated array. The copy
+        /// sent in Para is not written back.
+        /// </summary>
+        public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object Params, ref object OwnerData)
+        {
+            if (CommandText == null)
+                CommandText = "";
+
+            // DBNull cannot go over the WCF contract, so it is replaced by "" and then wrapped in
+            // a one-element array.
+            if (Params is DBNull)
+                Params = "";
+
+            // The contract needs an object[]. A scalar value is wrapped, for example 5 becomes { 5
+            // }.
+            object[] Para;
+            if (Params is object[] && !(Params is DBNull))
+                Para = (object[])Params;
+            else
+                Para = new object[] { Params }; ;
+
+            object Result;
+            try
+            {
+                Result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Para, ref OwnerData);
+                Params = "";
+                return Result;
+            }
+            catch (FaultException e)
+            {
+                throw new System.Runtime.InteropServices.COMException(e.Message);
+            }
+            catch (CommunicationException)
+            {
+                InicializaServer();
+                Result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Para, ref OwnerData);
+                Params = "";
+                return Result;
+            }
+            catch (TimeoutException)
+            {
+                InicializaServer();
+                Result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Para, ref OwnerData);
+                Params = "";
+                return Result;
+            }
+            catch (Exception e)
+            {
+                throw new COMException(e.GetType().FullName + e.Message);
+            }
+        }
+
+        /// <summary>
+        /// Data must be DBNull or an object[]. Any other type fails the cast before the try, so the
+        /// caller gets an InvalidCastException and not a COMException.
+        /// </summary>
+        public object AS_DataRequest(string ProviderName, object Data)
+        {
+            Object[] Para;
+            if (Data is DBNull)
+                Para = new object[] { "" };
+            else
+                Para = (Object[])Data;
+
+            try
+            {
+                return com.AS_DataRequest(ProviderName, Para);
+            }
+            catch (System.ServiceModel.FaultException e)
+            {
+                throw new System.Runtime.InteropServices.COMException(e.Message);
+            }
+            catch (CommunicationException)
+            {
+                InicializaServer();
+                return com.AS_DataRequest(ProviderName, Para);
+            }
+            catch (TimeoutException e)
+            {
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + Message);
+            }
+            catch (Exception e)
+            {
+                throw new COMException(e.GetType().FullName + e.Message);
+            }
+
+        }
+
+        public object AS_GetProviderNames()
+        {
+            try
+            {
+                return com.AS_GetProviderNames();
+            }
+            catch (FaultException e)
+            {
+                throw new System.Runtime.InteropServices.COMException(e.Message);
+            }
+            catch (CommunicationException)
+            {
+                InicializaServer();
+                return com.AS_GetProviderNames();
+            }
+            catch (TimeoutException e)
+            {
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + Message);
+            }
+            catch (Exception e)
+            {
+                throw new COMException(e.GetType().FullName + e.Message);
+            }
+        }
+
+        public object AS_GetParams(string ProviderName, ref object OwnerData)
+        {
+            try
+            {
+                return com.AS_GetParams(ProviderName, ref OwnerData);
+            }
+            catch (FaultException e)
+            {
+                throw new System.Runtime.InteropServices.COMException(e.Message);
+            }
+            catch (CommunicationException)
+            {
+                InicializaServer();
+                return com.AS_GetParams(ProviderName, ref OwnerData);
+            }
+            catch (TimeoutException e)
+            {
+                throw new COMException(e.GetType().FullName + Message);
+            }
+            catch (Exception e)
+            {
+                throw new COMException(e.GetType().FullName + e.Message);
+            }
+        }
+
+        public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
+        {
+            try
+            {
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+            }
+            catch (FaultException e)
+            {
+                throw new System.Runtime.InteropServices.COMException(e.Message);
+            }
+            catch (CommunicationException)
+            {
+                InicializaServer();
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+            }
+            catch (TimeoutException e)
+            {
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + Message);
+            }
+            catch (Exception e)
+            {
+                throw new COMException(e.GetType().FullName + e.Message);
+            }
+        }
+
+        /// <summary>
+        /// No retry happens here. A communication failure is passed on with the WCF message text.
+        /// </summary>
+        public void AS_Execute(string ProviderName, string CommandText, ref object Params, ref object OwnerData)
+        {
+            try
+            {
+                com.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
+            }
+            catch (FaultException e)
+            {
+                throw new System.Runtime.InteropServices.COMException(e.Message);
+            }
+            catch (CommunicationException e)
+            {
+                throw new System.Runtime.InteropServices.COMException(e.Message);
+            }
+            catch (TimeoutException e)
+            {
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + Message);
+            }
+            catch (Exception e)
+            {
+                throw new COMException(e.GetType().FullName + e.Message);
+            }
+        }
+
+        /// <summary>
+        /// p_data_in must be an object[]. It is stored before the call so later reconnects can
+        /// repeat this login even when the login fails.
+        /// </summary>
+        public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
+        {
+            object[] g_Para;
+            int Result;
+
+            try
+            {
+                g_data_in = p_data_in;
+                g_Para = (object[])p_data_in;
+
+                object[] g_ParaRet;
+
+                Result = com.ProgramLogin(g_Para, out g_ParaRet, out p_txtError);
+                p_data_out = g_ParaRet;
+                return Result;
+            }
+            catch (System.ServiceModel.FaultException e)
+            {
+                throw new System.Runtime.InteropServices.COMException(e.Message);
+            }
+            catch (CommunicationException e)
+            {
+                p_data_out = 0;
+                p_txtError = e.Message;
+                return 0;
+            }
+            catch (TimeoutException e)
+            {
+                p_data_out = 0;
+                p_txtError = e.Message;
+                return 0;
+            }
+            catch (Exception e)
+            {
+                throw new System.Runtime.InteropServices.COMException(e.Message);
+            }
+
+        }
+
+        /// <summary>
+        /// No retry here. A communication or timeout failure reports the inactivity message.
+        /// </summary>
+        public int Generic(object pDataIN, out object pDataOUT)
+        {
+            Object[] Para;
+            if (pDataIN is DBNull)
+                Para = new Object[] { "" };
+            else
+                Para = (Object[])pDataIN;
+
+            try
+            {
+                Object[] ParaRet;
+                int Result = com.Generic(Para, out ParaRet);
+                pDataOUT = ParaRet;
+                return Result;
+            }
+            catch (FaultException e)
+            {
+                throw new System.Runtime.InteropServices.COMException(e.Message);
+            }
+            catch (CommunicationException e)
+            {
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + Message);
+            }
+            catch (TimeoutException e)
+            {
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + Message);
+            }
+            catch (Exception e)
+            {
+                throw new COMException(e.GetType().FullName + e.Message);
+            }
+        }
+
+        /// <summary>
+        /// Every failure from this point on carries two spaces between the type name and the
+        /// message.
+        /// </summary>
+        public DateTime BuscarFechaServidor()
+        {
+            try
+            {
+                return com.BuscarFechaServidor();
+            }
+            catch (FaultException e)
+            {
+                throw new System.Runtime.InteropServices.COMException(e.Message);
+            }
+            catch (CommunicationException e)
+            {
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+            }
+            catch (TimeoutException e)
+            {
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+            }
+            catch (Exception e)
+            {
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + e.Message);
+            }
+        }
+
+        public void ActualizarSalidas(string pStCodProg)
+        {
+            try
+            {
+                com.ActualizarSalidas(pStCodProg);
+            }
+            catch (FaultException e)
+            {
+                throw new System.Runtime.InteropServices.COMException(e.Message);
+            }
+            catch (CommunicationException e)
+            {
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+            }
+            catch (TimeoutException e)
+            {
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+            }
+            catch (Exception e)
+            {
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + e.Message);
+            }
+        }
+
+        public void BuscarPathProgramaArreglo(object pArrPrograma, string pStParams, string pStTipUsua, string pStCodUsua, out object pDataOUT)
+        {
+            try
+            {
+                Object[] Para = (object[])pArrPrograma;
+                Object[] ParaRet;
+                com.BuscarPathProgramaArreglo(Para, pStParams, pStTipUsua, pStCodUsua, out ParaRet);
+                pDataOUT = ParaRet;
+
+            }
+            catch (FaultException e)
+            {
+                throw new System.Runtime.InteropServices.COMException(e.Message);
+            }
+            catch (CommunicationException e)
+            {
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+            }
+            catch (TimeoutException e)
+            {
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+            }
+            catch (Exception e)
+            {
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + e.Message);
+            }
+        }
+
+        public int GenerarRMT(object pDataIN)
+        {
+            try
+            {
+                Object[] Para = (Object[])pDataIN;
+                int Result = com.GenerarRMT(Para);
+                return Result;
+            }
+            catch (FaultException e)
+            {
+                throw new System.Runtime.InteropServices.COMException(e.Message);
+            }
+            catch (CommunicationException e)
+            {
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+            }
+            catch (TimeoutException e)
+            {
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+            }
+            catch (Exception e)
+            {
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + e.Message);
+            }
+        }
+
+        public void AsignaEmpresa(object pDataIN)
+        {
+            try
+            {
+                Object[] Para = (Object[])pDataIN;
+                com.AsignaEmpresa(Para);
+            }
+            catch (FaultException e)
+            {
+                throw new System.Runtime.InteropServices.COMException(e.Message);
+            }
+            catch (CommunicationException e)
+            {
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+            }
+            catch (TimeoutException e)
+            {
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+            }
+            catch (Exception e)
+            {
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + e.Message);
+            }
+        }
+
+        /// <summary>
+        /// Communication and timeout failures reconnect and run the SQL once more. The statement
+        /// may then be executed twice if the first attempt reached the server.
+        /// </summary>
+        public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
+        {
+            object[] g_Para;
+            object[] g_ParaRet;
+            int Result;
+
+            object[] g_Para2;
+            object[] g_ParaRet2;
+            int Result2;
+
+            object[] g_Para3;
+            object[] g_ParaRet3;
+            int Result3;
+
+            try
+            {
+                g_Para = (object[])pDataIN;
+                Result = com.EjecutarSQL(g_Para, out g_ParaRet, out pStError);
+                pDataOUT = g_ParaRet;
+                return Result;
+            }
+            catch (FaultException e)
+            {
+                throw new System.Runtime.InteropServices.COMException(e.Message);
+            }
+            catch (CommunicationException)
+            {
+                InicializaServer();
+                g_Para2 = (object[])pDataIN;
+                Result2 = com.EjecutarSQL(g_Para2, out g_ParaRet2, out pStError);
+                pDataOUT = g_ParaRet2;
+                return Result2;
+            }
+            catch (TimeoutException)
+            {
+                InicializaServer();
+                g_Para3 = (object[])pDataIN;
+                Result3 = com.EjecutarSQL(g_Para3, out g_ParaRet3, out pStError);
+                pDataOUT = g_ParaRet3;
+                return Result3;
+            }
+            catch (Exception e)
+            {
+                throw new COMException(e.GetType().FullName + "  " + e.Message);
+            }
+        }
+
+        private void OnChannelFaulted(object sender, EventArgs e)
+        {
+        }
+
+
+        /// <summary>
+        /// A faulted channel cannot be closed, because Close would throw. Abort discards it
+        /// instead.
+        /// </summary>
+        public void Dispose()
+        {
+            if (com != null)
+            {
+                IClientChannel channel = (IClientChannel)com;
+                if (channel.State == CommunicationState.Faulted)
+                    channel.Abort();
+                else
+                    channel.Close();
+            }
+        }
+    }
+}
