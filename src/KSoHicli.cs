@@ -50,31 +50,31 @@ namespace KSoHicliBD
         /// <summary>
         /// Builds a new channel and repeats the last login. A login result of 1 is treated as a
         /// failure and throws with the server's error text. A communication or timeout failure
-        /// makes ProgramLogin return 0, so that case does not throw here.
+        /// makes ProgramLogin return 0 with the data 0; it throws with the WCF message.
         /// </summary>
         private void InicializaServer()
         {
             Set_Appserver(g_valueA, g_valueB);
-            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || g_data_out is int)
                 throw new COMException(g_Txterror);
         }
 
         /// <summary>
-        /// Each call replaces the channel without closing the old one. Only the newest channel is
-        /// disposed later.
+        /// Each call aborts the old channel and replaces it, so only one connection stays open.
         /// </summary>
         public void Set_Appserver(String valueA, String valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
 
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new ServiceWrapper<ServiceReference.IBridgeService>(valueA, valueB).Channel;
         }
 
         /// <summary>
-        /// A CommunicationException or TimeoutException gets one retry after a reconnect. The retry
-        /// sits outside the try, so a second failure propagates as a WCF exception and not as a
-        /// COMException.
+        /// A CommunicationException or TimeoutException reconnects and reports the inactivity
+        /// message. The delta is not sent again, because the server may have applied it already.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -94,23 +94,15 @@ namespace KSoHicliBD
             {
                 throw new System.Runtime.InteropServices.COMException(e.Message);
             }
-            catch (CommunicationException)
+            catch (CommunicationException e)
             {
                 InicializaServer();
-                Result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (Result == null)
-                    return DBNull.Value;
-
-                return Result;
+                throw new COMException(e.GetType().FullName + Message);
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
                 InicializaServer();
-                Result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (Result == null)
-                    return DBNull.Value;
-
-                return Result;
+                throw new COMException(e.GetType().FullName + Message);
             }
             catch (Exception e)
             {
@@ -520,22 +512,14 @@ namespace KSoHicliBD
         }
 
         /// <summary>
-        /// Communication and timeout failures reconnect and run the SQL once more. The statement
-        /// may then be executed twice if the first attempt reached the server.
+        /// Communication and timeout failures reconnect and report the inactivity message. The SQL
+        /// is not run again, because the first attempt may have reached the server.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
             object[] g_Para;
             object[] g_ParaRet;
             int Result;
-
-            object[] g_Para2;
-            object[] g_ParaRet2;
-            int Result2;
-
-            object[] g_Para3;
-            object[] g_ParaRet3;
-            int Result3;
 
             try
             {
@@ -548,21 +532,15 @@ namespace KSoHicliBD
             {
                 throw new System.Runtime.InteropServices.COMException(e.Message);
             }
-            catch (CommunicationException)
+            catch (CommunicationException e)
             {
                 InicializaServer();
-                g_Para2 = (object[])pDataIN;
-                Result2 = com.EjecutarSQL(g_Para2, out g_ParaRet2, out pStError);
-                pDataOUT = g_ParaRet2;
-                return Result2;
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
                 InicializaServer();
-                g_Para3 = (object[])pDataIN;
-                Result3 = com.EjecutarSQL(g_Para3, out g_ParaRet3, out pStError);
-                pDataOUT = g_ParaRet3;
-                return Result3;
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
             }
             catch (Exception e)
             {

@@ -163,21 +163,22 @@ public class KSoHicliTests : IClassFixture<AppServerFixture>, IDisposable
     }
 
     [Fact]
-    public void AfterARestartRetryingCallsLogInAgainAndOthersReportInactivity()
+    public void AfterARestartOnlyReadsAreRetriedAndTheOtherCallsReportInactivity()
     {
-        KSoHicli records = Connect("retry1"), sql = Connect("retry2"), generic = Connect(), date = Connect();
+        KSoHicli records = Connect("retry1"), sql = Connect("retry2"), updates = Connect("retry3"), generic = Connect(), date = Connect();
         server.Stop();
         server.Start();
         object parameters = 1, owner = null;
         Assert.Equal(new object[] { 1 }, records.AS_GetRecords("Empleados", -1, out _, 0, "", ref parameters, ref owner));
-        Assert.Equal(0, sql.EjecutarSQL(new object[] { "SELECT 1" }, out _, out _));
-        lock (server.Lines) Assert.Equal(4, server.Lines.Count(line => line.StartsWith("ProgramLogin {retry")));
-        foreach (Action call in new Action[] { () => generic.Generic(new object[] { 1 }, out _), () => date.BuscarFechaServidor() })
+        foreach (Action call in new Action[] { () => sql.EjecutarSQL(new object[] { "UPDATE after restart" }, out _, out _), () => updates.AS_ApplyUpdates("Empleados", new object[] { "after restart" }, 0, out _, ref owner), () => generic.Generic(new object[] { 1 }, out _), () => date.BuscarFechaServidor() })
         {
             string message = Assert.Throws<COMException>(call).Message;
             Assert.StartsWith("System.ServiceModel.", message);
             Assert.EndsWith("por favor ingrese nuevamente", message);
         }
+        // The changes log in again but are not sent again: the old server may have run them.
+        lock (server.Lines) Assert.Equal(6, server.Lines.Count(line => line.StartsWith("ProgramLogin {retry")));
+        Assert.False(Received("EjecutarSQL {UPDATE after restart}") || Received("AS_ApplyUpdates Empleados {after restart}"));
     }
 
     [Fact]
