@@ -50,7 +50,7 @@ namespace KSoHicliBD
         /// <summary>
         /// Builds a new channel and repeats the last login. A login result of 1 is treated as a
         /// failure and throws with the server's error text. A communication or timeout failure
-        /// makes ProgramLogin return 0 with the data 0; it throws with the WCF message.
+        /// makes ProgramLogin return 0 with the data 0; that case throws with the WCF message.
         /// </summary>
         private void InicializaServer()
         {
