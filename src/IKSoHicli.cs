@@ -1,5 +1,4 @@
 using System;
-using System.ServiceModel;
 using System.Runtime.InteropServices;
 
 namespace KSoHicliBD
@@ -11,7 +10,7 @@ namespace KSoHicliBD
     [Guid("A2DB9BA4-68C1-4574-9E4A-1334F8842445")]
     public interface IKSoHicli
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         /// <summary>
         /// Returns 1 on failure, and the error text is then in p_txtError. Returns 0 when the
         /// service cannot be reached.

@@ -34,8 +34,8 @@ namespace KSoHicliBD
         /// These keep the Set_Appserver arguments so InicializaServer can build a fresh channel
         /// with them.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         /// <summary>
         /// This text is appended to the exception type name when a timeout or communication failure
@@ -54,7 +54,7 @@ namespace KSoHicliBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || g_data_out is int)
                 throw new COMException(g_Txterror);
         }
@@ -62,14 +62,14 @@ namespace KSoHicliBD
         /// <summary>
         /// Each call aborts the old channel and replaces it, so only one connection stays open.
         /// </summary>
-        public void Set_Appserver(String valueA, String valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
 
             if (com != null)
                 ((IClientChannel)com).Abort();
-            com = new ServiceWrapper<ServiceReference.IBridgeService>(valueA, valueB).Channel;
+            com = new ServiceWrapper<ServiceReference.IBridgeService>(host, port).Channel;
         }
 
         /// <summary>
