@@ -83,8 +83,7 @@ namespace KSoHicliBD
             {
                 Result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
 
-                // A null result is mapped to DBNull so the COM caller receives a variant it can
-                // read.
+                // A null result is mapped to DBNull so the COM caller receives a variant it can read.
                 if (Result == null)
                     return DBNull.Value;
 
@@ -124,13 +123,12 @@ namespace KSoHicliBD
             if (Params is DBNull)
                 Params = "";
 
-            // The contract needs an object[]. A scalar value is wrapped, for example 5 becomes { 5
-            // }.
+            // The contract needs an object[]. A scalar value is wrapped: 5 becomes { 5 }.
             object[] Para;
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
                 Para = (object[])Params;
             else
-                Para = new object[] { Params }; ;
+                Para = new object[] { Params };
 
             object Result;
             try
