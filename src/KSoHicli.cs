@@ -305,18 +305,18 @@ namespace KSoHicliBD
         /// </summary>
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
         {
-            object[] g_Para;
+            object[] Para;
             int Result;
 
             try
             {
                 g_data_in = p_data_in;
-                g_Para = (object[])p_data_in;
+                Para = (object[])p_data_in;
 
-                object[] g_ParaRet;
+                object[] ParaRet;
 
-                Result = com.ProgramLogin(g_Para, out g_ParaRet, out p_txtError);
-                p_data_out = g_ParaRet;
+                Result = com.ProgramLogin(Para, out ParaRet, out p_txtError);
+                p_data_out = ParaRet;
                 return Result;
             }
             catch (System.ServiceModel.FaultException e)
@@ -515,15 +515,15 @@ namespace KSoHicliBD
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
-            object[] g_Para;
-            object[] g_ParaRet;
+            object[] Para;
+            object[] ParaRet;
             int Result;
 
             try
             {
-                g_Para = (object[])pDataIN;
-                Result = com.EjecutarSQL(g_Para, out g_ParaRet, out pStError);
-                pDataOUT = g_ParaRet;
+                Para = (object[])pDataIN;
+                Result = com.EjecutarSQL(Para, out ParaRet, out pStError);
+                pDataOUT = ParaRet;
                 return Result;
             }
             catch (FaultException e)
