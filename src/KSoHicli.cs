@@ -463,8 +463,7 @@ namespace KSoHicliBD
             try
             {
                 Object[] Para = (Object[])pDataIN;
-                int Result = com.GenerarRMT(Para);
-                return Result;
+                return com.GenerarRMT(Para);
             }
             catch (FaultException e)
             {
